@@ -185,13 +185,14 @@ namespace PrintDocument
         private void btnPrintToPrinter_Click(object sender, System.EventArgs e)
         {
             // PrintPageEventHandler reads from this field, so the reader stays open until
-            // pd.Print() returns, and the finally block closes it even if the dialog is cancelled
-            // or printing throws.
+            // pd.Print() returns, and the finally block closes it, the font and the document even
+            // if the dialog is cancelled or printing throws.
             streamToPrint = new StreamReader(btnReportName.Text);
+            System.Drawing.Printing.PrintDocument pd = null;
             try
             {
                 printFont = new Font("Arial", 10);
-                System.Drawing.Printing.PrintDocument pd = new System.Drawing.Printing.PrintDocument();
+                pd = new System.Drawing.Printing.PrintDocument();
                 PrinterSettings ps = pd.PrinterSettings;
                 ps.Copies = 1;
                 ps.PrintRange = PrintRange.AllPages;
@@ -212,6 +213,8 @@ namespace PrintDocument
             finally
             {
                 streamToPrint.Close();
+                printFont?.Dispose();
+                pd?.Dispose();
             }
 
         }
@@ -234,7 +237,8 @@ namespace PrintDocument
             while (count < linesPerPage && ((line = streamToPrint.ReadLine()) != null))
             {
                 yPos = topMargin + count * printFont.GetHeight(e.Graphics);
-                e.Graphics.DrawString(line, printFont, Brushes.Black, leftMargin, yPos, new StringFormat());
+                using (StringFormat format = new StringFormat())
+                    e.Graphics.DrawString(line, printFont, Brushes.Black, leftMargin, yPos, format);
                 count++;
             }
             // line is non-null only when the loop stopped because the page was full, so another
