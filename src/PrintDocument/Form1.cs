@@ -15,7 +15,7 @@ namespace PrintDocument
 
         private Button btnOpenReport;
         private Label ReportName;
-        private TextBox btnReportName;
+        private TextBox txtReportName;
         private OpenFileDialog openFileDialog;
         private Button btnCloserpt;
         private Button btnPrintToPrinter;
@@ -52,7 +52,7 @@ namespace PrintDocument
         {
             this.btnOpenReport = new System.Windows.Forms.Button();
             this.ReportName = new System.Windows.Forms.Label();
-            this.btnReportName = new System.Windows.Forms.TextBox();
+            this.txtReportName = new System.Windows.Forms.TextBox();
             this.openFileDialog = new System.Windows.Forms.OpenFileDialog();
             this.btnCloserpt = new System.Windows.Forms.Button();
             this.btnPrintToPrinter = new System.Windows.Forms.Button();
@@ -77,12 +77,12 @@ namespace PrintDocument
             this.ReportName.TabIndex = 47;
             this.ReportName.Text = "Report Name:";
             // 
-            // btnReportName
+            // txtReportName
             // 
-            this.btnReportName.Location = new System.Drawing.Point(124, 22);
-            this.btnReportName.Name = "btnReportName";
-            this.btnReportName.Size = new System.Drawing.Size(417, 20);
-            this.btnReportName.TabIndex = 46;
+            this.txtReportName.Location = new System.Drawing.Point(124, 22);
+            this.txtReportName.Name = "txtReportName";
+            this.txtReportName.Size = new System.Drawing.Size(417, 20);
+            this.txtReportName.TabIndex = 46;
             // 
             // btnCloserpt
             // 
@@ -118,7 +118,7 @@ namespace PrintDocument
             this.Controls.Add(this.btnPrintToPrinter);
             this.Controls.Add(this.btnCloserpt);
             this.Controls.Add(this.ReportName);
-            this.Controls.Add(this.btnReportName);
+            this.Controls.Add(this.txtReportName);
             this.Controls.Add(this.btnOpenReport);
             this.Name = "Form1";
             this.Text = "Form1";
@@ -160,7 +160,7 @@ namespace PrintDocument
                     btnPrintToPrinter.Enabled = true;
                     // The print button opens whatever path is in this text box, so it carries the
                     // chosen file between clicks.
-                    btnReportName.Text = theFileName.ToString();
+                    txtReportName.Text = theFileName.ToString();
 
                 }
 
@@ -178,7 +178,7 @@ namespace PrintDocument
             btnOpenReport.Enabled = true;
             btnCloserpt.Enabled = false;
             btnPrintToPrinter.Enabled = false;
-            btnReportName.Text = "";
+            txtReportName.Text = "";
             GC.Collect();
         }
 
@@ -187,7 +187,7 @@ namespace PrintDocument
             // PrintPageEventHandler reads from this field, so the reader stays open until
             // pd.Print() returns, and the finally block closes it, the font and the document even
             // if the dialog is cancelled or printing throws.
-            streamToPrint = new StreamReader(btnReportName.Text);
+            streamToPrint = new StreamReader(txtReportName.Text);
             System.Drawing.Printing.PrintDocument pd = null;
             try
             {

@@ -69,7 +69,7 @@ namespace PrintDocument.Tests
         public void StartsWithOnlyOpenEnabled()
         {
             Assert.True(form.Visible);
-            Assert.Equal("", Get("btnReportName").Text);
+            Assert.Equal("", Get("txtReportName").Text);
             AssertEnabled(true, false, false);
         }
 
@@ -77,7 +77,7 @@ namespace PrintDocument.Tests
         public void OpenPutsTheChosenFileInTheBox()
         {
             Open();
-            Assert.Equal(file, Get("btnReportName").Text);
+            Assert.Equal(file, Get("txtReportName").Text);
             AssertEnabled(false, true, true);
         }
 
@@ -85,7 +85,7 @@ namespace PrintDocument.Tests
         public void CancelledOpenChangesNothing()
         {
             Open(false);
-            Assert.Equal("", Get("btnReportName").Text);
+            Assert.Equal("", Get("txtReportName").Text);
             AssertEnabled(true, false, false);
         }
 
@@ -94,7 +94,7 @@ namespace PrintDocument.Tests
         {
             Open();
             ((Button)Get("btnCloserpt")).PerformClick();
-            Assert.Equal("", Get("btnReportName").Text);
+            Assert.Equal("", Get("txtReportName").Text);
             AssertEnabled(true, false, false);
         }
 
