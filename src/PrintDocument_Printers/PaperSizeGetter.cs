@@ -35,11 +35,11 @@ namespace PrintDocument_Printers
 
             FastDeviceCapabilities(DC_PAPERS, pPapersShorts, -1, sPrinterName);
 
-            // DC_PAPERSIZE writes two Int32 values per paper, so each entry is 8 bytes, read below
-            // at offsets 0 and 4.
-            IntPtr pPapersPointers = System.Runtime.InteropServices.Marshal.AllocCoTaskMem(8 * iPapers);
+            // DC_PAPERSIZE writes one POINT, two Int32 values, per paper, so each entry is 8 bytes,
+            // read below at offsets 0 and 4.
+            IntPtr pPapersPoints = System.Runtime.InteropServices.Marshal.AllocCoTaskMem(8 * iPapers);
 
-            FastDeviceCapabilities(DC_PAPERSIZE, pPapersPointers, -1, sPrinterName);
+            FastDeviceCapabilities(DC_PAPERSIZE, pPapersPoints, -1, sPrinterName);
             
             Int32[] iPapersIDs = new Int32[iPapers];
 
@@ -59,15 +59,15 @@ namespace PrintDocument_Printers
                 // DC_PAPERS gives one 16-bit paper code per entry, in the same order as the names.
                 short paperSizeShort = Marshal.ReadInt16((IntPtr)((Int64)pPapersShorts + iPaper * (sizeof(Int16))));
 
-                Int32 paperSizePointerX = Marshal.ReadInt32((IntPtr)((Int64)pPapersPointers + iPaper * 8));
-                Int32 paperSizePointerY = Marshal.ReadInt32((IntPtr)((Int64)pPapersPointers + iPaper * 8 +4  ));
+                Int32 paperSizePointX = Marshal.ReadInt32((IntPtr)((Int64)pPapersPoints + iPaper * 8));
+                Int32 paperSizePointY = Marshal.ReadInt32((IntPtr)((Int64)pPapersPoints + iPaper * 8 +4  ));
                 
                 iPapersIDs[iPaper] = Convert.ToInt32(paperSizeShort);
                    
             }
             Marshal.FreeCoTaskMem(pPapers);
             Marshal.FreeCoTaskMem(pPapersShorts);
-            Marshal.FreeCoTaskMem(pPapersPointers);
+            Marshal.FreeCoTaskMem(pPapersPoints);
             return iPapersIDs;
         }
 
