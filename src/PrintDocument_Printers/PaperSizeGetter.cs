@@ -37,7 +37,7 @@ namespace PrintDocument_Printers
 
             // DC_PAPERSIZE writes one POINT, two Int32 values, per paper, so each entry is 8 bytes,
             // read below at offsets 0 and 4.
-            IntPtr pPapersPoints = System.Runtime.InteropServices.Marshal.AllocCoTaskMem(8 * iPapers);
+            IntPtr pPapersPoints = Marshal.AllocCoTaskMem(8 * iPapers);
 
             FastDeviceCapabilities(DC_PAPERSIZE, pPapersPoints, -1, sPrinterName);
             
@@ -46,7 +46,7 @@ namespace PrintDocument_Printers
             for (int iPaper = 0; iPaper < iPapers; iPaper++)
             {
                 String sPaper = Marshal.PtrToStringAuto(
-                  (IntPtr)((Int64)pPapers + bufSize * iPaper), 64);
+                  pPapers + bufSize * iPaper, 64);
                 
                 // A name that fills its slot has no terminator, so it is cut only when a '\0' is
                 // found.
@@ -57,10 +57,10 @@ namespace PrintDocument_Printers
                 }
 
                 // DC_PAPERS gives one 16-bit paper code per entry, in the same order as the names.
-                short paperSizeShort = Marshal.ReadInt16((IntPtr)((Int64)pPapersShorts + iPaper * (sizeof(Int16))));
+                short paperSizeShort = Marshal.ReadInt16(pPapersShorts + iPaper * sizeof(Int16));
 
-                Int32 paperSizePointX = Marshal.ReadInt32((IntPtr)((Int64)pPapersPoints + iPaper * 8));
-                Int32 paperSizePointY = Marshal.ReadInt32((IntPtr)((Int64)pPapersPoints + iPaper * 8 +4  ));
+                Int32 paperSizePointX = Marshal.ReadInt32(pPapersPoints + iPaper * 8);
+                Int32 paperSizePointY = Marshal.ReadInt32(pPapersPoints + iPaper * 8 + 4);
                 
                 iPapersIDs[iPaper] = Convert.ToInt32(paperSizeShort);
                    
