@@ -152,7 +152,6 @@ namespace PrintDocument
                 btnOpenReport.Enabled = false;
                 btnCloserpt.Enabled = false;
 
-                object theFileName = openFileDialog.FileName;
                 try
                 {
                     btnOpenReport.Enabled = false;
@@ -160,7 +159,7 @@ namespace PrintDocument
                     btnPrintToPrinter.Enabled = true;
                     // The print button opens whatever path is in this text box, so it carries the
                     // chosen file between clicks.
-                    txtReportName.Text = theFileName.ToString();
+                    txtReportName.Text = openFileDialog.FileName;
 
                 }
 
